@@ -287,6 +287,14 @@ namespace Quavezo.Share.Configuration
       return clone;
     }
 
+    /// <summary>
+    /// One more than the highest value that any selector gives over the configurations.
+    /// </summary>
+    private static int GetNextValue(IEnumerable<VisConfiguration> configurations, Func<VisConfiguration, int>[] selectors)
+    {
+      return configurations.SelectMany(configuration => selectors.Select(selector => selector(configuration))).Max() + 1;
+    }
+
     public static VisConfiguration CloneConfiguration(VisConfiguration config)
     {
       return CloneJson(config);

@@ -1,0 +1,21 @@
+using System;
+using System.Xml;
+using System.Xml.Serialization;
+
+namespace Quavezo.Core
+{
+    /// <summary>
+    /// A local user of the security settings.
+    /// </summary>
+    [Serializable]
+    [XmlRoot(ElementName = "user")]
+    public class UserXml
+    {
+        /// <summary>
+        /// Every attribute and child element is kept as read, so a load and save writes it back
+        /// unchanged.
+        /// </summary>
+        [XmlAnyAttribute] public XmlAttribute[] Attributes { get; set; }
+        [XmlAnyElement] public XmlElement[] Elements { get; set; }
+    }
+}
