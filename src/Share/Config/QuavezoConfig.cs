@@ -361,7 +361,10 @@ namespace Quavezo.Share.Config
                                     var key = file.Name;
                                     // A file whose root has no "name" attribute throws here. The
                                     // error is traced and only that file is skipped.
-                                    var caption = XDocument.Load(file.FullName).Root.Attribute("name").Value;
+                                    XDocument document;
+                                    using (var stream = file.OpenRead())
+                                        document = XDocument.Load(stream);
+                                    var caption = document.Root.Attribute("name").Value;
                                     if(!avaliableLanguages.ContainsKey(key))
                                     {
                                         avaliableLanguages.Add(key, caption);
