@@ -160,7 +160,6 @@ namespace Quavezo.Tests
         {
             Assert.Equal(PathParameters.VisualizerConfigPath, QuavezoConfig.GetVisualizerConfigFolder());
 
-
             // Mono reads a program's config file once, so the program is a new AppDomain.
             using (var installation = new Installation())
             {
