@@ -22,10 +22,12 @@ namespace Quavezo.Tests
             if (!written)
             {
                 written = true;
+                if (Directory.Exists(ConfigFolder))
+                    Directory.Delete(ConfigFolder, true);
                 Directory.CreateDirectory(ConfigFolder);
                 var second = new VisConfiguration { RoomId = "Lobby", DisplayId = 3, ControlPort = 9000 };
                 second.ScreenCapture.Port = 8999;
-                ConfigurationManager.SaveConfiguration(new List<VisConfiguration> { new VisConfiguration(), second });
+                ConfigurationManager.SaveConfiguration(new List<VisConfiguration> { new VisConfiguration(), second }, Path.Combine(ConfigFolder, ConfigurationManager.ConfigFile));
                 ConfigurationManager.InitConfigurationIndexFromArgs("1");
             }
             return ConfigurationManager.Instance;
