@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
+using Quavezo.Core;
 using Quavezo.Share.Config;
+using Quavezo.Share.Configuration.Model;
 
 namespace Quavezo.Example
 {
@@ -20,13 +22,13 @@ namespace Quavezo.Example
             Console.WriteLine($"Worker:     {Installed(config.IsWorkerInstalled, config.WorkerInstallPath)}");
             Console.WriteLine($"Visualizer: {Installed(config.IsVisualizerInstalled, config.VisualizerInstallPath)}");
 
-            var rooms = config.Rooms?.Rooms ?? Enumerable.Empty<Quavezo.Core.RoomXml>();
+            var rooms = config.Rooms?.Rooms ?? Enumerable.Empty<RoomXml>();
             Console.WriteLine("Rooms: " + string.Join(", ", rooms.Select(r => $"{r.Id} ({r.Displays?.Count ?? 0} displays)")));
-            var roomList = config.RoomList?.Rooms ?? Enumerable.Empty<Quavezo.Core.RoomListRoomXml>();
+            var roomList = config.RoomList?.Rooms ?? Enumerable.Empty<RoomListRoomXml>();
             Console.WriteLine("Room list: " + string.Join(", ", roomList.Select(r => $"{r.Id} {r.Url}")));
             Console.WriteLine("Worker URLs: " + string.Join(", ", config.Worker?.GetUrls() ?? new string[0]));
 
-            var visualizers = config.Visualizers ?? Enumerable.Empty<Quavezo.Share.Configuration.Model.VisConfiguration>().ToList();
+            var visualizers = config.Visualizers ?? Enumerable.Empty<VisConfiguration>();
             Console.WriteLine("Visualizers: " + string.Join(", ", visualizers.Select(v => $"{v.Id} control port {v.ControlPort}")));
             Console.WriteLine("Visualizer starts at logon: " + (config.GetVisualizerStartupOption() ? "yes" : "no"));
 
