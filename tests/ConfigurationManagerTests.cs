@@ -50,6 +50,7 @@ namespace Quavezo.Tests
             var reloaded = ConfigurationManager.LoadConfigurations(Path.Combine(ConfigFolder, ConfigurationManager.ConfigFile));
             Assert.False(reloaded[1].ShowMouse);
             Assert.True(reloaded[0].ShowMouse);
+            Assert.False(reloaded[0].WebPlugin.IgnoreCertificateError);
         }
 
         [Fact]

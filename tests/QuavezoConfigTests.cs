@@ -138,6 +138,11 @@ namespace Quavezo.Tests
                 Assert.Equal("Captions-de.xml", reloaded.LanguageResource);
                 Assert.Equal("Deutsch", reloaded.Caption);
                 Assert.Equal("var captions = 'assets/captions/Captions-de.xml';", File.ReadAllText(Path.Combine(wwwroot, "js\\captions.js")));
+
+                // A name with no caption file stays as it is when saved without a new choice.
+                File.WriteAllText(Path.Combine(wwwroot, "js\\captions.js"), "var captions = 'assets/captions/Captions-fr.xml';");
+                QuavezoConfig.LanguageConfig.Load(wwwroot).Save();
+                Assert.Equal("var captions = 'assets/captions/Captions-fr.xml';", File.ReadAllText(Path.Combine(wwwroot, "js\\captions.js")));
             }
         }
 

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using Quavezo.Share.Configuration;
@@ -28,6 +29,19 @@ namespace Quavezo.Tests
                 Assert.Equal("scenario", loaded.SupportedFileTypeByExtensionDict[".zip"]);
                 Assert.Equal(8081, loaded.WorkerPort);
                 Assert.Equal(32768, loaded.HttpInputBufferSize);
+
+                // A bare file name is saved in the current folder.
+                var current = Environment.CurrentDirectory;
+                Environment.CurrentDirectory = installation.Root;
+                try
+                {
+                    WorkerConfigurationManager.SaveConfiguration(configuration, "Configuration.json");
+                }
+                finally
+                {
+                    Environment.CurrentDirectory = current;
+                }
+                Assert.True(File.Exists(Path.Combine(installation.Root, "Configuration.json")));
             }
         }
 

@@ -95,9 +95,8 @@ namespace Quavezo.Core
 
         /// <summary>
         /// Compares every field, with ordinal string equality. Parameters are compared by count
-        /// plus the check that each one here has an equal one there, so order does not matter. With
-        /// duplicates, for example [a,a] against [a,b], the sets can differ yet still compare
-        /// equal.
+        /// plus the check that each one on either side has an equal one on the other, so order
+        /// does not matter.
         /// </summary>
         public override bool Equals(object o)
         {
@@ -134,6 +133,8 @@ namespace Quavezo.Core
                         return false;
                     }
                 }
+
+                if (that.Parameters.Any(parameterXml => !Parameters.Contains(parameterXml))) return false;
             }
 
             return true;

@@ -302,10 +302,11 @@ namespace Quavezo.Share.Config
                     var configContent = File.ReadAllText(configFile);
                     // Reads the AvaliableLanguages getter, which scans assets\captions on first
                     // use, so configPath must already be set. The match is compared to the
-                    // file-name keys with case-sensitive Equals. When nothing matches, the default
-                    // pair leaves LanguageResource and Caption null while Enabled stays true.
+                    // file-name keys with case-sensitive Equals. When nothing matches,
+                    // LanguageResource keeps the name captions.js holds, so Save leaves that name
+                    // as it is, and Caption stays null while Enabled stays true.
                     var captionsPair = AvaliableLanguages.Where(x => x.Key.Equals(_langFileRegex.Match(configContent).Value)).FirstOrDefault();
-                    LanguageResource = captionsPair.Key;
+                    LanguageResource = captionsPair.Key ?? _langFileRegex.Match(configContent).Value;
                     Caption = captionsPair.Value;
                     Enabled = true;
                 }

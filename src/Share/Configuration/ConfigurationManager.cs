@@ -262,6 +262,7 @@ namespace Quavezo.Share.Configuration
         if (key != null)
         {
           var path = key.GetValue("InstallLocation") as string;
+          key.Dispose();
           if (!string.IsNullOrEmpty(path))
           {
             return path?.Trim('"');

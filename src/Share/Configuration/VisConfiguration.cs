@@ -58,7 +58,7 @@ namespace Quavezo.Share.Configuration.Model
 
     public bool ForceDarkMode { get; set; } = true;
 
-    public bool IgnoreCertificateError { get; set; } = true;
+    public bool IgnoreCertificateError { get; set; }
 
     public bool AutoplayNoUserGesture { get; set; } = true;
 

@@ -67,7 +67,7 @@ namespace Quavezo.Share.Configuration
       string configFilePath = configPath ?? ConfigPath;
       string directory = Path.GetDirectoryName(configFilePath);
 
-      if (!Directory.Exists(directory))
+      if (!string.IsNullOrEmpty(directory) && !Directory.Exists(directory))
       {
         Directory.CreateDirectory(directory);
       }

@@ -731,13 +731,16 @@ namespace Quavezo.Share.Tools
 
             try
             {
-                // Falls back to the CNG key directory itself rather than a single key file. The
-                // caller then grants on that directory.
+                // A CNG key file is found through the key's unique name in the CNG key directory.
+                // The directory itself is never returned, so no grant reaches the other keys.
                 string cngDir = Path.Combine(
                     Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
                     "Microsoft", "Crypto", "Keys");
-                if (Directory.Exists(cngDir))
-                    return cngDir;
+                var cngKey = (cert.GetRSAPrivateKey() as System.Security.Cryptography.RSACng)?.Key
+                          ?? (cert.GetECDsaPrivateKey() as System.Security.Cryptography.ECDsaCng)?.Key;
+                string cngPath = cngKey?.UniqueName == null ? null : Path.Combine(cngDir, cngKey.UniqueName);
+                if (cngPath != null && File.Exists(cngPath))
+                    return cngPath;
             }
             catch (Exception ex)
             {
@@ -757,8 +760,7 @@ namespace Quavezo.Share.Tools
             error = null;
             try
             {
-                // A path can be a file or a directory, because the key resolver may return the CNG
-                // key directory.
+                // A path can be a file or a directory.
                 if (File.Exists(path))
                 {
                     var sec = File.GetAccessControl(path);
