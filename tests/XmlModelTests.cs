@@ -165,7 +165,7 @@ namespace Quavezo.Tests
             Assert.Equal("fade", scene.SceneParameters.GetParameterValue("transition"));
             Assert.Null(scene.SceneParameters.GetParameterValue("duration"));
             Assert.Equal("on", scene.EquipmentList.EquipmentList.Single().State);
-            Assert.Equal("pjlink", scene.EquipmentList.EquipmentList.Single().Type1);
+            Assert.Equal("pjlink", scene.EquipmentList.EquipmentList.Single().Type);
 
             var displayData = scene.DisplayDatas.Single();
             Assert.True(displayData.Enabled);

@@ -15,10 +15,7 @@ namespace Quavezo.Core
         /// </summary>
         [XmlAttribute("id")] public int Id { get; set; }
         [XmlAttribute("name")] public string Name { get; set; }
-        /// <summary>
-        /// Written under the XML attribute name "type".
-        /// </summary>
-        [XmlAttribute("type")] public string Type1 { get; set; }
+        [XmlAttribute("type")] public string Type { get; set; }
         [XmlAttribute("working")] public bool Working { get; set; }
         [XmlElement("state")] public string State { get; set; }
 
@@ -33,7 +30,7 @@ namespace Quavezo.Core
         {
             Id = id;
             Name = name;
-            Type1 = type;
+            Type = type;
             Working = working;
             State = state;
         }
