@@ -80,8 +80,8 @@ namespace Quavezo.Share.Configuration
     public string GeneratePathToTempFile(string url)
     {
       this.CheckFoldersExists();
-      string @string = Guid.NewGuid().ToString() + this.GetExtension(url);
-      return Path.Combine(PathParameters.TempFileFolder, @string);
+      string fileName = Guid.NewGuid().ToString() + this.GetExtension(url);
+      return Path.Combine(PathParameters.TempFileFolder, fileName);
     }
 
     /// <summary>
@@ -265,7 +265,7 @@ namespace Quavezo.Share.Configuration
           key.Dispose();
           if (!string.IsNullOrEmpty(path))
           {
-            return path?.Trim('"');
+            return path.Trim('"');
           }
         }
       }
@@ -316,8 +316,7 @@ namespace Quavezo.Share.Configuration
               ObjectCreationHandling = ObjectCreationHandling.Replace
       };
 
-      var deserializeObject = JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(source), settings);
-      return deserializeObject;
+      return JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(source), settings);
     }
   }
 }

@@ -98,7 +98,6 @@ namespace Quavezo.Share.Configuration.Model
       this.Quality = 80;
       this.FrameRate = 2;
       this.Https = false;
-      this.FrameRate = 2;
       this.AllowedIps = string.Empty;
       this.Password = string.Empty;
     }
