@@ -110,34 +110,34 @@ namespace Quavezo.Share.Configuration
 
     public string[] GetAllowedOrigins()
     {
-      var ao = new string[0];
+      var allowedOrigins = new string[0];
       if (!string.IsNullOrEmpty(AllowedOrigins))
       {
-        ao = AllowedOrigins.Split(new[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries);
+        allowedOrigins = AllowedOrigins.Split(new[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries);
       }
 
-      return ao;
+      return allowedOrigins;
     }
     public string[] GetIpAddrWhiteList()
     {
-      var ao = new string[0];
+      var ipAddresses = new string[0];
       if (!string.IsNullOrEmpty(IpAddrWhiteList))
       {
-        ao = IpAddrWhiteList.Split(new[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries);
+        ipAddresses = IpAddrWhiteList.Split(new[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries);
       }
 
-      return ao;
+      return ipAddresses;
     }
 
     public string[] GetAllowedFolders()
     {
-      var af = new string[0];
+      var allowedFolders = new string[0];
       if (!string.IsNullOrEmpty(AllowedFolders))
       {
-        af = AllowedFolders.Split(new[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries);
+        allowedFolders = AllowedFolders.Split(new[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries);
       }
 
-      return af;
+      return allowedFolders;
     }
 
     /// <summary>
