@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Media;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
 
@@ -257,16 +256,14 @@ namespace Quavezo.Share.Config
                         td.Settings.ExecutionTimeLimit = TimeSpan.Zero;
                         td.Triggers.Add(new LogonTrigger());
                         td.Principal.RunLevel = TaskRunLevel.Highest;
-                        var dir = OpenRocPath;
-                        var path = OpenRocExe;
                         // The old task is already deleted at this point. A missing executable
                         // therefore ends with no task registered, and the error is only traced.
                         if (!File.Exists(OpenRocExe))
                         {
-                            throw new InvalidOperationException("Invalid visualizer path: " + path);
+                            throw new InvalidOperationException("Invalid visualizer path: " + OpenRocExe);
                         }
                         // Starts the program in the openroc folder as its working directory.
-                        td.Actions.Add(new ExecAction(path, null, dir));
+                        td.Actions.Add(new ExecAction(OpenRocExe, null, OpenRocPath));
                         ts.RootFolder.RegisterTaskDefinition(TaskName, td);
                     }
                 }
@@ -353,7 +350,6 @@ namespace Quavezo.Share.Config
                         if (dir.Exists)
                         {
                             var captFiles = dir.GetFiles("*.xml").Where(file => _langFileRegex.IsMatch(file.Name));
-                            avaliableLanguages = new Dictionary<string, string>();
 
                             foreach (FileInfo file in captFiles)
                             {
