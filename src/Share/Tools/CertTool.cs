@@ -351,7 +351,7 @@ namespace Quavezo.Share.Tools
             @"^(?<scheme>https?)://(?<host>\+|\*|[^:/]+):(?<port>\d+)/websockify/?$",
             RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
-        public static CertTool.WebsockifyRegistrations ListWebsockifyRegistrations()
+        public static WebsockifyRegistrations ListWebsockifyRegistrations()
         {
             var httpPorts  = new List<int>();
             var httpsPorts = new List<int>();
@@ -390,7 +390,7 @@ namespace Quavezo.Share.Tools
                 });
             });
 
-            return new CertTool.WebsockifyRegistrations
+            return new WebsockifyRegistrations
             {
                 HttpUrlAclPorts  = httpPorts,
                 HttpsUrlAclPorts = httpsPorts,
@@ -533,10 +533,8 @@ namespace Quavezo.Share.Tools
                         try
                         {
                             // An entry whose sockaddr cannot be read is skipped silently so one
-                            // odd binding does not stop the walk. A null from the "as" cast
-                            // reaches onEndpoint.
-                            var ep = HttpApi.ReadSockaddrStructure(set.KeyDesc.pIpPort);
-                            onEndpoint(ep as IPEndPoint);
+                            // odd binding does not stop the walk.
+                            onEndpoint(HttpApi.ReadSockaddrStructure(set.KeyDesc.pIpPort));
                         } 
                         catch { }
 
@@ -631,8 +629,8 @@ namespace Quavezo.Share.Tools
             string thumbprint, out string error)
         {
             error = null;
-            string cleanup = SanitizeThumbprint(thumbprint);
-            if (string.IsNullOrEmpty(cleanup))
+            string cleaned = SanitizeThumbprint(thumbprint);
+            if (string.IsNullOrEmpty(cleaned))
             {
                 error = "Пустой thumbprint";
                 return false;
@@ -651,7 +649,7 @@ namespace Quavezo.Share.Tools
                         var cert = certs.Current;
                         // Compared against the sanitized form, so separators in the caller's
                         // thumbprint do not matter. Only the first matching certificate is used.
-                        if (!string.Equals(cert.Thumbprint, cleanup, StringComparison.OrdinalIgnoreCase))
+                        if (!string.Equals(cert.Thumbprint, cleaned, StringComparison.OrdinalIgnoreCase))
                             continue;
 
                         string keyFilePath = TryResolvePrivateKeyFilePath(
@@ -670,7 +668,7 @@ namespace Quavezo.Share.Tools
                     }
                 }
 
-                error = $"Сертификат {cleanup} не найден в LocalMachine\\My";
+                error = $"Сертификат {cleaned} не найден в LocalMachine\\My";
                 return false;
             }
             catch (Exception ex)
