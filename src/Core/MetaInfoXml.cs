@@ -117,24 +117,24 @@ namespace Quavezo.Core
             if (Parameters != null && that.Parameters != null)
             {
                 if (Parameters.Count != that.Parameters.Count) return false;
-                foreach (var parameterXml in Parameters)
+                foreach (var parameter in Parameters)
                 {
-                    var have = false;
-                    foreach (var parameterXml1 in that.Parameters)
+                    var found = false;
+                    foreach (var thatParameter in that.Parameters)
                     {
-                        if (parameterXml.Equals(parameterXml1))
+                        if (parameter.Equals(thatParameter))
                         {
-                            have = true;
+                            found = true;
                         }
                     }
 
-                    if (!have)
+                    if (!found)
                     {
                         return false;
                     }
                 }
 
-                if (that.Parameters.Any(parameterXml => !Parameters.Contains(parameterXml))) return false;
+                if (that.Parameters.Any(thatParameter => !Parameters.Contains(thatParameter))) return false;
             }
 
             return true;
